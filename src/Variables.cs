@@ -129,7 +129,7 @@ namespace dropCopy
       string ResStr = string.Empty;
       try
       {
-        HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create("http://login.example:8089");
+        HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create(ConfigurationManager.AppSettings["LICSERVER"] ?? "http://login.example:8089");
         http.Method = "POST";
         http.ContentType = "application/x-www-form-urlencoded";
         http.Accept = "Accept=text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
@@ -152,7 +152,7 @@ namespace dropCopy
       string ResStr = string.Empty;
       try
       {
-        HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create("http://203.0.113.10:8089");
+        HttpWebRequest http = (HttpWebRequest)HttpWebRequest.Create(ConfigurationManager.AppSettings["LICSERVERIP"] ?? "http://203.0.113.10:8089");
         http.Method = "POST";
         http.ContentType = "application/x-www-form-urlencoded";
         http.Accept = "Accept=text/html,application/xhtml+xml,application/xml;q=0.9,*/*;q=0.8";
