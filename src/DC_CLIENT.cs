@@ -175,6 +175,14 @@ namespace dropCopy
                 {
                     Variables.NseCDTrade.Clear();
                 }
+                if (Variables.NseCOMTrade == null)
+                {
+                    Variables.NseCOMTrade = new List<TradesCOM>();
+                }
+                else
+                {
+                    Variables.NseCOMTrade.Clear();
+                }
                 // If a timestamp file from today exists, the parse offset resumes from it, so
                 // already-parsed trades are not appended again.
                 if (File.Exists(FileName2))
@@ -581,10 +589,9 @@ namespace dropCopy
                             }
                         }
                         // The timestamp record is saved after each pass so a restart can restore
-                        // it. Its POS and timestamp bytes are then cleared in memory.
+                        // the parse offset and the last trade's timestamp.
+                        Variables.TimeStamp1.POS = pos;
                         File.WriteAllBytes(FileName2, Variables.RawSerialize(Variables.TimeStamp1));
-                        Variables.TimeStamp1.POS = 0;
-                        Array.Clear(Variables.TimeStamp1.TimeStamp1, 0, Variables.TimeStamp1.TimeStamp1.Length);
 
                     }
                     catch (Exception e)
@@ -686,8 +693,6 @@ namespace dropCopy
                                         // in its own header.
                                         if (IPAddress.NetworkToHostOrder(packetFOTradeConfirmation.hd.ErrorCode) == 0 && pkt_length == IPAddress.NetworkToHostOrder(packetFOTradeConfirmation.hd.MessageLength))
                                     {
-                                        // NSECOM has no branch here, so its trade confirmations
-                                        // are never added to any list.
                                         if (_Seg == "NSEFO")
                                         {
                                             Trades _NseFOTrade = new Trades(messagedata);
@@ -702,6 +707,11 @@ namespace dropCopy
                                         {
                                             TradesCM _NseCMTrade = new TradesCM(messagedata);
                                             Variables.NseCMTrade.Add(_NseCMTrade);
+                                        }
+                                        else if (_Seg == "NSECOM")
+                                        {
+                                            TradesCOM _NseCOMTrade = new TradesCOM(messagedata);
+                                            Variables.NseCOMTrade.Add(_NseCOMTrade);
                                         }
                                     }
                                     break;

@@ -119,6 +119,8 @@ namespace tests
             "0=201 2=INFY 3=EQ 10=2 11=100 12=1500.50 14=ACC1")]
         [InlineData("NSECD", "1,201,USDINR,OPTCUR,29DEC2026,84.5,PE,2,10,83.2525,ACC1",
             "0=201 2=OPTCUR 3=USDINR 4=29DEC2026 5=84.5000 6=PE 13=2 14=10 15=83.2525 17=ACC1")]
+        [InlineData("NSECOM", "1,201,GOLDM,FUTCOM,05JAN2027,0,XX,1,3,71.5,ACC1",
+            "0=201 2=FUTCOM 3=GOLDM 4=05JAN2027 5= 6= 13=1 14=3 15=71.50 17=ACC1")]
         public void TradeFileHoldsOneLinePerTradeInTheSegmentsFormat(string segment, string trade, string fields)
         {
             string second = "1,202" + trade.Substring(5);
@@ -136,6 +138,27 @@ namespace tests
                     string[] pair = field.Split('=');
                     Assert.Equal(pair[1], columns[int.Parse(pair[0])].Trim());
                 }
+            }
+        }
+
+        [Fact]
+        public void RestartAppendsEachTradeOnceAndAsksForTradesAfterTheLastOne()
+        {
+            using (Session session = new Session("NSEFO", 2, FoTrades))
+            {
+                session.Connect();
+                session.WaitForDownloads(2);
+                DC_CLIENT.readwrite();
+                DC_CLIENT.readwrite();
+
+                session.Connect();
+                session.WaitForDownloads(2);
+                DC_CLIENT.readwrite();
+
+                Assert.Equal(new[] { "download stream 1 after 3: 0 trades", "download stream 2 after 3: 0 trades" },
+                    session.Downloads().Skip(2));
+                string[] lines = File.ReadAllLines(session.DataFile("TradeFO", ".txt"));
+                Assert.Equal(new[] { "101", "102", "103" }, lines.Select(l => l.Split(',')[0].Trim()));
             }
         }
     }
