@@ -38,7 +38,7 @@ namespace tests
                 for (int offset = 0; offset < raw.Length; offset += (raw[offset] << 8) | raw[offset + 1])
                 {
                     DC_FO_TRADE_CONFIRMATION trade = Variables.RawDeserialize<DC_FO_TRADE_CONFIRMATION>(
-                        raw.Skip(offset + 22).Take(296).ToArray());
+                        raw.Skip(offset + 22).Take(Marshal.SizeOf(typeof(DC_FO_TRADE_CONFIRMATION))).ToArray());
                     if (IPAddress.NetworkToHostOrder(trade.hd.TransactionCode) == 2222)
                     {
                         fills++;

@@ -45,7 +45,7 @@ namespace tests
         /// <summary>
         /// A new DC_CLIENT with the statics a new process starts with, connected to the stand-in.
         /// </summary>
-        public DC_CLIENT Connect(string password = "secret")
+        public void Connect(string password = "secret")
         {
             if (Client != null)
                 Client.client.Dispose();
@@ -66,7 +66,6 @@ namespace tests
             Client = new DC_CLIENT(User, password, Broker, "127.0.0.1", Exchange.Port, Segment);
             Client.clMessage += Messages.Enqueue;
             Client.connect();
-            return Client;
         }
 
         /// <summary>
