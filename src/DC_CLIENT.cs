@@ -46,11 +46,14 @@ namespace dropCopy
         #region TIMER events
 
         /// <summary>
-        /// The timers are static and created only once. Further logins reuse the existing timers
-        /// instead of adding more handlers.
+        /// The timers are static. Timers left by an earlier client still call that client, so a
+        /// login disposes them and creates new ones for this client.
         /// </summary>
         private void SetTimer()
         {
+            aTimer?.Dispose();
+            aTimer1?.Dispose();
+            aTimer = aTimer1 = null;
             // Create a timer with a one second interval.
             if (aTimer == null)
             {
@@ -988,16 +991,15 @@ namespace dropCopy
 
         public void Dispose()
         {
-            // Timers and the client are disposed only when _Thread1 is set. This class never
-            // assigns _Thread1, so as shown they are not disposed here.
-            if (_Thread1 != null)
+            // Timers and the client are disposed once the client has connected.
+            if (client != null)
             {
                 if (_Thread1 != null)
                     _Thread1 = null;
                 if (_Thread2 != null)
                     _Thread2 = null;
-                aTimer.Dispose();
-                aTimer1.Dispose();
+                aTimer?.Dispose();
+                aTimer1?.Dispose();
                 client.Dispose();
             }
         }

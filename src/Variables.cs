@@ -249,6 +249,9 @@ namespace dropCopy
       catch (Exception ex)
       {
         LogWriter.Log(ex);
+        //The blob holds no struct, so it is freed and the failure goes to the caller
+        Marshal.FreeHGlobal(Resultptr);
+        throw;
       }
 
       //A byte array is created

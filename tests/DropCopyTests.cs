@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
+using System.Threading;
 using dropCopy;
 using Xunit;
 
@@ -97,6 +98,7 @@ namespace tests
             exchange.Stop();
         }
 
+        // The timers serve the client that logged in last, and stop when it is disposed.
         [Fact]
         public void HeartbeatIsSentByTheTimerOnceTheThresholdPasses()
         {
@@ -107,7 +109,20 @@ namespace tests
                 Assert.DoesNotContain("heartbeat", session.Requests);
 
                 DC_CLIENT.timereq = 24500;
-                Session.WaitFor(() => session.Requests.Contains("heartbeat"));
+                Session.WaitFor(() => session.Requests.Count(r => r == "heartbeat") == 1);
+
+                session.Client.client.Dispose();
+                DC_CLIENT second = new DC_CLIENT(Session.User, "secret", Session.Broker, "127.0.0.1",
+                    session.Exchange.Port, "NSECM");
+                second.connect();
+                Session.WaitFor(() => second.IsLogin);
+                DC_CLIENT.timereq = 24500;
+                Session.WaitFor(() => session.Requests.Count(r => r == "heartbeat") == 2);
+
+                second.Dispose();
+                DC_CLIENT.timereq = 24500;
+                Thread.Sleep(2500);
+                Assert.Equal(2, session.Requests.Count(r => r == "heartbeat"));
             }
         }
 
