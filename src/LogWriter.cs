@@ -29,7 +29,7 @@ namespace dropCopy
     {
       _syncObject = new Object();//synch lock
       Segment = string.Empty;
-      //Create log file with current time name such as hhmmss.log
+      //Create log file with current time name such as HHmmss.log
       vsLogFileName = GetLogFileName();
     }
 
@@ -39,7 +39,7 @@ namespace dropCopy
     private static string GetLogFileName()
     {
       string vsFilename;
-      vsFilename = GetLogPath() + "\\" + DateTime.Now.ToString("hhmmss") + ".log";
+      vsFilename = GetLogPath() + "\\" + DateTime.Now.ToString("HHmmss") + ".log";
       return vsFilename;
     }
 
@@ -94,9 +94,9 @@ namespace dropCopy
         //Open file and write message and call stack in file.
 
         fs = File.Open(vsLogFileName, FileMode.Append, FileAccess.Write);
-        sLine = DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss") + "            " + sender.ToString() +
+        sLine = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") + "            " + sender.ToString() +
                  "                    " + ex.Message + "         " + ex.StackTrace + "\r\n";
-        bt = System.Text.Encoding.ASCII.GetBytes(sLine);
+        bt = System.Text.Encoding.UTF8.GetBytes(sLine);
         fs.Write(bt, 0, bt.Length);
         fs.Close();
       }
@@ -105,6 +105,9 @@ namespace dropCopy
     {
       lock (_syncObject)
       {
+        // A new segment starts a new log file in that segment's folder.
+        if (Segment != seg)
+          vsLogFileName = null;
         Segment = seg;
         //If filename is empty then create new log file.
         if (vsLogFileName == null)
@@ -113,9 +116,9 @@ namespace dropCopy
         //Open file and write message and call stack in file.
 
         fs = File.Open(vsLogFileName, FileMode.Append, FileAccess.Write);
-        sLine = DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss") + "            " + sender.ToString() +
+        sLine = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") + "            " + sender.ToString() +
                  "                    " + ex.Message + "         " + ex.StackTrace + "\r\n";
-        bt = System.Text.Encoding.ASCII.GetBytes(sLine);
+        bt = System.Text.Encoding.UTF8.GetBytes(sLine);
         fs.Write(bt, 0, bt.Length);
         fs.Close();
       }
@@ -132,9 +135,9 @@ namespace dropCopy
         //Open file and write message and call stack in file.
 
         fs = File.Open(vsLogFileName, FileMode.Append, FileAccess.Write);
-        sLine = DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss") +
+        sLine = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") +
                  "                    " + ex.Message + "         " + ex.StackTrace + "\r\n";
-        bt = System.Text.Encoding.ASCII.GetBytes(sLine);
+        bt = System.Text.Encoding.UTF8.GetBytes(sLine);
         fs.Write(bt, 0, bt.Length);
         fs.Close();
       }
@@ -144,6 +147,9 @@ namespace dropCopy
     {
       lock (_syncObject)
       {
+        // A new segment starts a new log file in that segment's folder.
+        if (Segment != seg)
+          vsLogFileName = null;
         Segment = seg;
         //If filename is empty then create new log file.
         if (vsLogFileName == null)
@@ -152,9 +158,9 @@ namespace dropCopy
         //Open file and write message and call stack in file.
 
         fs = File.Open(vsLogFileName, FileMode.Append, FileAccess.Write);
-        sLine = DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss") +
+        sLine = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") +
                  "                    " + ex.Message + "         " + ex.StackTrace + "\r\n";
-        bt = System.Text.Encoding.ASCII.GetBytes(sLine);
+        bt = System.Text.Encoding.UTF8.GetBytes(sLine);
         fs.Write(bt, 0, bt.Length);
         fs.Close();
       }
@@ -171,9 +177,9 @@ namespace dropCopy
         //Open file and write message in file.
 
         fs = File.Open(vsLogFileName, FileMode.Append, FileAccess.Write);
-        sLine = DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss") +
+        sLine = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") +
                  "                    " + ex + "\r\n";
-        bt = System.Text.Encoding.ASCII.GetBytes(sLine);
+        bt = System.Text.Encoding.UTF8.GetBytes(sLine);
         fs.Write(bt, 0, bt.Length);
         fs.Close();
       }
@@ -183,6 +189,9 @@ namespace dropCopy
     {
       lock (_syncObject)
       {
+        // A new segment starts a new log file in that segment's folder.
+        if (Segment != seg)
+          vsLogFileName = null;
         Segment = seg;
         //If filename is empty then create new log file.
         if (vsLogFileName == null)
@@ -191,9 +200,9 @@ namespace dropCopy
         //Open file and write message in file.
 
         fs = File.Open(vsLogFileName, FileMode.Append, FileAccess.Write);
-        sLine = DateTime.Now.ToString("dd-MM-yyyy hh:mm:ss") +
+        sLine = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") +
                  "                    " + ex + "\r\n";
-        bt = System.Text.Encoding.ASCII.GetBytes(sLine);
+        bt = System.Text.Encoding.UTF8.GetBytes(sLine);
         fs.Write(bt, 0, bt.Length);
         fs.Close();
       }

@@ -31,7 +31,7 @@ namespace dropCopy
             }
             else
             {
-                sb.Append((Convert.ToDouble(IPAddress.NetworkToHostOrder(tr.SEC_INFO.StrikePrice)) / 100.00).ToString().PadLeft(10, ' ') + ",");
+                sb.Append((Convert.ToDouble(IPAddress.NetworkToHostOrder(tr.SEC_INFO.StrikePrice)) / 100.00).ToString(provider).PadLeft(10, ' ') + ",");
 
             }
 
@@ -53,7 +53,7 @@ namespace dropCopy
             sb.Append("".PadRight(3, ' ') + ",");
             sb.Append(IPAddress.NetworkToHostOrder(tr.BuySell).ToString() + ",");
             sb.Append(IPAddress.NetworkToHostOrder(tr.FillQty).ToString().PadRight(9) + ",");
-            sb.Append((Convert.ToDouble(IPAddress.NetworkToHostOrder(tr.FillPrice)) / 100.00).ToString("0.00").PadLeft(12, ' ') + ",");
+            sb.Append((Convert.ToDouble(IPAddress.NetworkToHostOrder(tr.FillPrice)) / 100.00).ToString("0.00", provider).PadLeft(12, ' ') + ",");
             // proclient indicator - 1:Custodian 2:Self
             //added additional space to line as per new API 
             if (Encoding.ASCII.GetString(tr.AccountNum).Trim() == Encoding.ASCII.GetString(tr.Participant).Trim())
@@ -74,7 +74,7 @@ namespace dropCopy
             sb.Append(Convert.ToInt64(Variables.ReverseBytes(tr.ResponseOrderNumber1)).ToString() + ",");
             sb.Append(Encoding.ASCII.GetString(tr.BrokerId).PadRight(5, ' ') + ",");
             sb.Append((Variables.jiffy(IPAddress.NetworkToHostOrder(tr.ActivityTime).ToString(), "dd MMM yyyy HH:mm:ss")).ToUpper() + ",");
-            sb.Append((Variables.ReverseBytes(tr.NnfField1)).ToString());
+            sb.Append((Variables.ReverseBytes(tr.NnfField1)).ToString(provider));
             Trade = sb.ToString();
             if (Variables.TimeStamp1.TimeStamp1 == null)
             {

@@ -27,7 +27,7 @@ namespace dropCopy {
             if (Encoding.ASCII.GetString(tr.SEC_INFO.OptionType) == "XX") {
                 sb.Append(("".PadLeft(10, ' ')) + ",");
             } else {
-                sb.Append((Convert.ToDouble(IPAddress.NetworkToHostOrder(tr.SEC_INFO.StrikePrice)) / 10000000.00).ToString("0.0000").PadLeft(10, ' ') + ",");
+                sb.Append((Convert.ToDouble(IPAddress.NetworkToHostOrder(tr.SEC_INFO.StrikePrice)) / 10000000.00).ToString("0.0000", provider).PadLeft(10, ' ') + ",");
 
             }
 
@@ -49,7 +49,7 @@ namespace dropCopy {
             sb.Append("".PadRight(3, ' ') + ",");
             sb.Append(IPAddress.NetworkToHostOrder(tr.BuySell).ToString() + ",");
             sb.Append(IPAddress.NetworkToHostOrder(tr.FillQty).ToString().PadRight(9) + ",");
-            sb.Append((Convert.ToDouble(IPAddress.NetworkToHostOrder(tr.FillPrice)) / 10000000.00).ToString("0.0000").PadLeft(12, ' ') + ",");
+            sb.Append((Convert.ToDouble(IPAddress.NetworkToHostOrder(tr.FillPrice)) / 10000000.00).ToString("0.0000", provider).PadLeft(12, ' ') + ",");
             // proclient indicator - 1:Custodian 2:Self
             //added one space extra apart from ,  as per new format
             if (Encoding.ASCII.GetString(tr.AccountNum).Trim() == Encoding.ASCII.GetString(tr.Participant).Trim()) {
@@ -67,7 +67,7 @@ namespace dropCopy {
             sb.Append(Convert.ToInt64(Variables.ReverseBytes(tr.ResponseOrderNumber1)).ToString() + ",");
             sb.Append(Encoding.ASCII.GetString(tr.BrokerId).PadRight(5, ' ') + ",");
             sb.Append((Variables.jiffy(IPAddress.NetworkToHostOrder(tr.ActivityTime).ToString(), "dd MMM yyyy HH:mm:ss")).ToUpper() + ",");
-            sb.Append((Variables.ReverseBytes(tr.NnfField1)).ToString());
+            sb.Append((Variables.ReverseBytes(tr.NnfField1)).ToString(provider));
             Trade = sb.ToString();
             if (Variables.TimeStamp1.TimeStamp1 == null) {
                 Variables.TimeStamp1.TimeStamp1 = new byte[8];

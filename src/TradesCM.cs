@@ -38,7 +38,7 @@ namespace dropCopy {
             if (IPAddress.NetworkToHostOrder(tr.BookType) == 7) {
                 sb.Append(("0.00".PadLeft(12, ' ')) + ",");
             } else {
-                sb.Append((Convert.ToDouble(IPAddress.NetworkToHostOrder(tr.FillPrice)) / 100.00).ToString("0.00").PadRight(10, ' ') + ",");
+                sb.Append((Convert.ToDouble(IPAddress.NetworkToHostOrder(tr.FillPrice)) / 100.00).ToString("0.00", provider).PadRight(10, ' ') + ",");
             }
 
             sb.Append(IPAddress.NetworkToHostOrder(tr.BookType).ToString() + ",");
@@ -52,7 +52,7 @@ namespace dropCopy {
             sb.Append(Convert.ToInt64(Variables.ReverseBytes(tr.ResponseOrderNumber)).ToString() + ",");
             sb.Append(("Nil").PadRight(5, ' ') + ",");
             sb.Append((Variables.jiffy(IPAddress.NetworkToHostOrder(tr.ActivityTime).ToString(), "dd MMM yyyy HH:mm:ss")).ToUpper() + ",");
-            sb.Append((Variables.ReverseBytes(tr.NnfField)).ToString());
+            sb.Append((Variables.ReverseBytes(tr.NnfField)).ToString(provider));
             Trade = sb.ToString();
             if (Variables.TimeStamp1.TimeStamp1 == null) {
                 Variables.TimeStamp1.TimeStamp1 = new byte[8];

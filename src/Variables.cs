@@ -220,7 +220,7 @@ namespace dropCopy
       System.Globalization.CultureInfo cultureinfo = System.Globalization.CultureInfo.InvariantCulture;
       DateTime date1 = DateTime.ParseExact("01-01-1980", "dd-MM-yyyy", cultureinfo);
       date1 = date1.AddSeconds(Convert.ToDouble(jiff));
-      return date1.ToString(format);
+      return date1.ToString(format, cultureinfo);
     }
 
     public static string tradeTime(string jiff, string format)
