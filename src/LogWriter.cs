@@ -71,6 +71,14 @@ namespace dropCopy
       return spath;
     }
 
+    // A new segment starts a new log file in that segment's folder.
+    private static void SetSegment(string seg)
+    {
+      if (Segment != seg)
+        vsLogFileName = null;
+      Segment = seg;
+    }
+
     public static string GetDataPath()
     {
       string spath = Directory.GetCurrentDirectory();
@@ -105,10 +113,7 @@ namespace dropCopy
     {
       lock (_syncObject)
       {
-        // A new segment starts a new log file in that segment's folder.
-        if (Segment != seg)
-          vsLogFileName = null;
-        Segment = seg;
+        SetSegment(seg);
         //If filename is empty then create new log file.
         if (vsLogFileName == null)
           vsLogFileName = GetLogFileName();
@@ -147,10 +152,7 @@ namespace dropCopy
     {
       lock (_syncObject)
       {
-        // A new segment starts a new log file in that segment's folder.
-        if (Segment != seg)
-          vsLogFileName = null;
-        Segment = seg;
+        SetSegment(seg);
         //If filename is empty then create new log file.
         if (vsLogFileName == null)
           vsLogFileName = GetLogFileName();
@@ -189,10 +191,7 @@ namespace dropCopy
     {
       lock (_syncObject)
       {
-        // A new segment starts a new log file in that segment's folder.
-        if (Segment != seg)
-          vsLogFileName = null;
-        Segment = seg;
+        SetSegment(seg);
         //If filename is empty then create new log file.
         if (vsLogFileName == null)
           vsLogFileName = GetLogFileName();
