@@ -38,10 +38,10 @@ namespace dropCopy
         public TCP_Client.AsynchronousClient client;
         public static string _Path;
         private BackgroundWorker bw;
-        public static string FileName1;
-        public static string FileName2;
-        public static string FileName3;
-        public static string FileName11;
+        public static string TradeFileName;
+        public static string TimeStampFileName;
+        public static string RawFileName;
+        public static string SecondTradeFileName;
         public event ClassMessage clMessage;
         #region TIMER events
 
@@ -123,11 +123,11 @@ namespace dropCopy
                 // Characters 3–4 of the segment name go into the trade file names, so "NSEFO"
                 // gives "FO". A segment shorter than 5 characters makes Substring throw, which is
                 // logged here, and the constructor ends early.
-                FileName11 = _Path + "\\Trade" + _Segment.Substring(3, 2) + "1_" + DateTime.Now.ToString("ddMMyyyy") +
+                SecondTradeFileName = _Path + "\\Trade" + _Segment.Substring(3, 2) + "1_" + DateTime.Now.ToString("ddMMyyyy") +
                            ".txt";
-                FileName1 = _Path + "\\Trade" + _Segment.Substring(3, 2) + "_" + DateTime.Now.ToString("ddMMyyyy") + ".txt";
-                FileName2 = _Path + "\\Trade_Time_" + _Segment.Substring(3, 2) + DateTime.Now.ToString("ddMMyyyy") + ".dat";
-                FileName3 = _Path + "\\" + _Segment + "_" + DateTime.Now.Date.ToString("ddMMyyyy") + ".dat";
+                TradeFileName = _Path + "\\Trade" + _Segment.Substring(3, 2) + "_" + DateTime.Now.ToString("ddMMyyyy") + ".txt";
+                TimeStampFileName = _Path + "\\Trade_Time_" + _Segment.Substring(3, 2) + DateTime.Now.ToString("ddMMyyyy") + ".dat";
+                RawFileName = _Path + "\\" + _Segment + "_" + DateTime.Now.Date.ToString("ddMMyyyy") + ".dat";
 
 
                 bool file = System.Configuration.ConfigurationManager.AppSettings["FILE"] == "Y";
@@ -188,9 +188,9 @@ namespace dropCopy
                 }
                 // If a timestamp file from today exists, the parse offset resumes from it, so
                 // already-parsed trades are not appended again.
-                if (File.Exists(FileName2))
+                if (File.Exists(TimeStampFileName))
                 {
-                    Variables.TimeStamp1 = Variables.RawDeserialize<TimeStamp>(File.ReadAllBytes(FileName2));
+                    Variables.TimeStamp1 = Variables.RawDeserialize<TimeStamp>(File.ReadAllBytes(TimeStampFileName));
                     pos = Variables.TimeStamp1.POS;
                 }
             }
@@ -543,12 +543,12 @@ namespace dropCopy
                             if (Variables.NseFOTrade != null && Variables.NseFOTrade.Count > 0)
                             {
 
-                                File.AppendAllLines(DC_CLIENT.FileName1, Variables.NseFOTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
+                                File.AppendAllLines(DC_CLIENT.TradeFileName, Variables.NseFOTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
                                 // When the FILE setting is "Y", the same sorted trades also go to
                                 // a second file named with a "1" suffix.
                                 if (ConfigurationManager.AppSettings["FILE"] == "Y")
                                 {
-                                    File.AppendAllLines(DC_CLIENT.FileName11, Variables.NseFOTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
+                                    File.AppendAllLines(DC_CLIENT.SecondTradeFileName, Variables.NseFOTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
                                 }
                                 Variables.NseFOTrade.Clear();
                             }
@@ -557,10 +557,10 @@ namespace dropCopy
                         {
                             if (Variables.NseCMTrade != null && Variables.NseCMTrade.Count > 0)
                             {
-                                File.AppendAllLines(FileName1, Variables.NseCMTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
+                                File.AppendAllLines(TradeFileName, Variables.NseCMTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
                                 if (ConfigurationManager.AppSettings["FILE"] == "Y")
                                 {
-                                    File.AppendAllLines(DC_CLIENT.FileName11, Variables.NseCMTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
+                                    File.AppendAllLines(DC_CLIENT.SecondTradeFileName, Variables.NseCMTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
                                 }
                                 Variables.NseCMTrade.Clear();
                             }
@@ -570,10 +570,10 @@ namespace dropCopy
                             if (Variables.NseCDTrade != null && Variables.NseCDTrade.Count > 0)
                             {
 
-                                File.AppendAllLines(FileName1, Variables.NseCDTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
+                                File.AppendAllLines(TradeFileName, Variables.NseCDTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
                                 if (ConfigurationManager.AppSettings["FILE"] == "Y")
                                 {
-                                    File.AppendAllLines(DC_CLIENT.FileName11, Variables.NseCDTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
+                                    File.AppendAllLines(DC_CLIENT.SecondTradeFileName, Variables.NseCDTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
                                 }
                                 Variables.NseCDTrade.Clear();
                             }
@@ -583,10 +583,10 @@ namespace dropCopy
                             if (Variables.NseCOMTrade != null && Variables.NseCOMTrade.Count > 0)
                             {
 
-                                File.AppendAllLines(FileName1, Variables.NseCOMTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
+                                File.AppendAllLines(TradeFileName, Variables.NseCOMTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
                                 if (ConfigurationManager.AppSettings["FILE"] == "Y")
                                 {
-                                    File.AppendAllLines(DC_CLIENT.FileName11, Variables.NseCOMTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
+                                    File.AppendAllLines(DC_CLIENT.SecondTradeFileName, Variables.NseCOMTrade.OrderBy(x => x.TradeTime).Select(x => x.Trade).ToArray());
                                 }
                                 Variables.NseCOMTrade.Clear();
                             }
@@ -594,7 +594,7 @@ namespace dropCopy
                         // The timestamp record is saved after each pass so a restart can restore
                         // the parse offset and the last trade's timestamp.
                         Variables.TimeStamp1.POS = pos;
-                        File.WriteAllBytes(FileName2, Variables.RawSerialize(Variables.TimeStamp1));
+                        File.WriteAllBytes(TimeStampFileName, Variables.RawSerialize(Variables.TimeStamp1));
 
                     }
                     catch (Exception e)
@@ -611,7 +611,7 @@ namespace dropCopy
                 if (_rcvdBuffer != null)
                 {
                     // FileMode.Append creates the daily raw file if it does not exist yet.
-                    using (FileStream stream = File.Open(FileName3, FileMode.Append, FileAccess.Write))
+                    using (FileStream stream = File.Open(RawFileName, FileMode.Append, FileAccess.Write))
                     {
                         // The queue is drained into the raw file in arrival order. A failed
                         // TryDequeue ends the flush, and anything left stays queued for the next
@@ -643,7 +643,7 @@ namespace dropCopy
             {
                 // FileShare.ReadWrite lets the file be opened while the writer in this class may
                 // also hold it.
-                using (FileStream stream = File.Open(FileName3, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                using (FileStream stream = File.Open(RawFileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                 //Read the first Packet Header.
                 Byte[] bytes = new Byte[22];
@@ -882,10 +882,10 @@ namespace dropCopy
        
         private byte[] GetTimeStamp()
         {
-            if (File.Exists(FileName2))
+            if (File.Exists(TimeStampFileName))
             {
                 // Reading the timestamp file also resets the parse offset pos as a side effect.
-                Variables.TimeStamp1 = Variables.RawDeserialize<TimeStamp>(File.ReadAllBytes(FileName2));
+                Variables.TimeStamp1 = Variables.RawDeserialize<TimeStamp>(File.ReadAllBytes(TimeStampFileName));
                 pos = Variables.TimeStamp1.POS;
                 return Variables.TimeStamp1.TimeStamp1;
             }

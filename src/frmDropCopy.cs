@@ -65,9 +65,9 @@ namespace dropCopy
         private void tmrStatus_Tick(object sender, EventArgs e)
         {
             string trades = "0";
-            if (DC_CLIENT.FileName1 != null && File.Exists(DC_CLIENT.FileName1))
+            if (DC_CLIENT.TradeFileName != null && File.Exists(DC_CLIENT.TradeFileName))
             {
-                trades = Variables.CountrecordInFile(DC_CLIENT.FileName1).Split('~')[0];
+                trades = Variables.CountrecordInFile(DC_CLIENT.TradeFileName).Split('~')[0];
             }
             lblStatus.Text = "Received : " + Variables.Received + "    Trades : " + trades;
         }
