@@ -26,15 +26,15 @@ namespace dropCopy
         string _IP;
         public int NoFoStream;
         public static long pos = 0;
-        private static System.Timers.Timer aTimer;
-        private static System.Timers.Timer aTimer1;
+        private static System.Timers.Timer heartbeatTimer;
+        private static System.Timers.Timer fileTimer;
         private static object _syncObject = new object();
         private static object _syncObject1 = new object();
         public static long timereq;
         public bool IsLogin;
         public bool IsConected;
-        Thread _Thread1;
-        Thread _Thread2;
+        Thread _fileThread;
+        Thread _heartbeatThread;
         public TCP_Client.AsynchronousClient client;
         public static string _Path;
         private BackgroundWorker bw;
@@ -51,35 +51,35 @@ namespace dropCopy
         /// </summary>
         private void SetTimer()
         {
-            aTimer?.Dispose();
-            aTimer1?.Dispose();
-            aTimer = aTimer1 = null;
+            heartbeatTimer?.Dispose();
+            fileTimer?.Dispose();
+            heartbeatTimer = fileTimer = null;
             // Create a timer with a one second interval.
-            if (aTimer == null)
+            if (heartbeatTimer == null)
             {
                 // This 1-second tick drives the heartbeat counter.
-                aTimer = new System.Timers.Timer(1000);
+                heartbeatTimer = new System.Timers.Timer(1000);
                 // Hook up the Elapsed event for the timer. 
-                aTimer.Elapsed += ATimer_Elapsed;
-                aTimer.AutoReset = true;
-                aTimer.Enabled = true;
+                heartbeatTimer.Elapsed += HeartbeatTimer_Elapsed;
+                heartbeatTimer.AutoReset = true;
+                heartbeatTimer.Enabled = true;
             }
 
-            if (aTimer1 == null)
+            if (fileTimer == null)
             {
                 // This 10-second tick starts a parse-and-write pass when no worker is running.
-                aTimer1 = new System.Timers.Timer(10000);
+                fileTimer = new System.Timers.Timer(10000);
                 // Hook up the Elapsed event for the timer. 
-                aTimer1.Elapsed += ATimer1_Elapsed;
-                aTimer1.AutoReset = true;
-                aTimer1.Enabled = true;
+                fileTimer.Elapsed += FileTimer_Elapsed;
+                fileTimer.AutoReset = true;
+                fileTimer.Enabled = true;
             }
         }
-        private void ATimer1_Elapsed(object sender, ElapsedEventArgs e)
+        private void FileTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            // _Thread1 is never assigned in this class, so the thread check always passes. The
+            // _fileThread is never assigned in this class, so the thread check always passes. The
             // worker's busy state and the started flag are what gate the pass.
-            if (_Thread1 == null || (_Thread1.ThreadState != ThreadState.Running))
+            if (_fileThread == null || (_fileThread.ThreadState != ThreadState.Running))
             {
                 if (!bw.IsBusy)
                 {
@@ -91,7 +91,7 @@ namespace dropCopy
             }
         }
 
-        private void ATimer_Elapsed(object sender, ElapsedEventArgs e)
+        private void HeartbeatTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // timereq is roughly the milliseconds since the last heartbeat. Once it goes over
             // 25000, a heartbeat is sent at the next tick, about every 26 seconds.
@@ -100,11 +100,11 @@ namespace dropCopy
             {
                 // The running check stops a second heartbeat thread from starting while one is
                 // still sending.
-                if (_Thread2 == null || (_Thread2.ThreadState != ThreadState.Running))
+                if (_heartbeatThread == null || (_heartbeatThread.ThreadState != ThreadState.Running))
                 {
-                    _Thread2 = new Thread(new ThreadStart(sendheartBeat));
-                    _Thread2.IsBackground = true;
-                    _Thread2.Start();
+                    _heartbeatThread = new Thread(new ThreadStart(sendheartBeat));
+                    _heartbeatThread.IsBackground = true;
+                    _heartbeatThread.Start();
                 }
             }
         }
@@ -994,12 +994,12 @@ namespace dropCopy
             // Timers and the client are disposed once the client has connected.
             if (client != null)
             {
-                if (_Thread1 != null)
-                    _Thread1 = null;
-                if (_Thread2 != null)
-                    _Thread2 = null;
-                aTimer?.Dispose();
-                aTimer1?.Dispose();
+                if (_fileThread != null)
+                    _fileThread = null;
+                if (_heartbeatThread != null)
+                    _heartbeatThread = null;
+                heartbeatTimer?.Dispose();
+                fileTimer?.Dispose();
                 client.Dispose();
             }
         }

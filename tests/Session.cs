@@ -54,7 +54,7 @@ namespace tests
             DC_CLIENT.timereq = 0;
             Variables.TimeStamp1 = new TimeStamp();
             Variables.started = false;
-            foreach (string name in new[] { "aTimer", "aTimer1" })
+            foreach (string name in new[] { "heartbeatTimer", "fileTimer" })
             {
                 FieldInfo timer = typeof(DC_CLIENT).GetField(name, BindingFlags.NonPublic | BindingFlags.Static);
                 ((IDisposable)timer.GetValue(null))?.Dispose();
