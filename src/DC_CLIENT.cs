@@ -527,7 +527,7 @@ namespace dropCopy
                         {
                             // Queued packets are flushed to the raw file before it is parsed, so
                             // readData sees everything received up to this point.
-                            writefileNEW();
+                            writefile();
                             readData(_Segment);
                         }
                         catch (Exception ex)
@@ -604,7 +604,7 @@ namespace dropCopy
                 }
         }
         #region Write File
-        public static void writefileNEW()
+        public static void writefile()
         {
             try
             {

@@ -33,7 +33,7 @@ namespace tests
                 Assert.Equal(new[] { "download stream 1 after 0: 2 trades", "download stream 2 after 0: 1 trades" },
                     session.Downloads());
 
-                DC_CLIENT.writefileNEW();
+                DC_CLIENT.writefile();
                 byte[] raw = File.ReadAllBytes(session.DataFile("NSEFO", ".dat"));
                 int fills = 0;
                 for (int offset = 0; offset < raw.Length; offset += (raw[offset] << 8) | raw[offset + 1])
