@@ -24,7 +24,7 @@ namespace dropCopy
         public static string _Segment;
         int _port;
         string _IP;
-        public int NoFoStream;
+        public int NoOfStreams;
         public static long pos = 0;
         private static System.Timers.Timer heartbeatTimer;
         private static System.Timers.Timer fileTimer;
@@ -216,7 +216,7 @@ namespace dropCopy
         #region connect and login
         public void connect()
         {
-            NoFoStream = 0;
+            NoOfStreams = 0;
             client = new TCP_Client.AsynchronousClient(_IP, _port);
             client.OnConnectEvent += Tclient_OnConnectEvent;
             client.OnErrorEvent += Client_OnErrorEvent;
@@ -290,7 +290,7 @@ namespace dropCopy
                                         {
                                             // For this segment, the first AlphaChar byte holds the
                                             // stream count as a raw number.
-                                            NoFoStream = Convert.ToInt32(siginin.hd.AlphaChar[0]);
+                                            NoOfStreams = Convert.ToInt32(siginin.hd.AlphaChar[0]);
                                             IsLogin = true;
                                             // The timers start only after a successful login, so
                                             // the heartbeat and file passes begin once there is a
@@ -350,7 +350,7 @@ namespace dropCopy
                                 {
                                     if (BitConverter.ToString(packet.Checksum).Replace("-", "").ToLowerInvariant() == BitConverter.ToString(Variables.GetCheckSum(signinbyte)).Replace("-", "").ToLowerInvariant())
                                     {
-                                        NoFoStream = Convert.ToInt32(siginin.hd.AlphaChar[0]);
+                                        NoOfStreams = Convert.ToInt32(siginin.hd.AlphaChar[0]);
                                         IsLogin = true;
                                         SetTimer();
                                         setmessage("Login Success");
@@ -403,7 +403,7 @@ namespace dropCopy
                                     {
                                         // For this segment, the stream count is the ASCII digit in
                                         // the second AlphaChar byte, so '3' becomes 3.
-                                        NoFoStream = Convert.ToInt32(Convert.ToChar(siginin.hd.AlphaChar[1]).ToString());
+                                        NoOfStreams = Convert.ToInt32(Convert.ToChar(siginin.hd.AlphaChar[1]).ToString());
                                         IsLogin = true;
                                         SetTimer();
                                         setmessage("Login Success");
@@ -453,7 +453,7 @@ namespace dropCopy
                                 {
                                     if (BitConverter.ToString(packet.Checksum).Replace("-", "").ToLowerInvariant() == BitConverter.ToString(Variables.GetCheckSum(signinbyte)).Replace("-", "").ToLowerInvariant())
                                     {
-                                        NoFoStream = Convert.ToInt32(Convert.ToChar(siginin.hd.AlphaChar[1]).ToString());
+                                        NoOfStreams = Convert.ToInt32(Convert.ToChar(siginin.hd.AlphaChar[1]).ToString());
                                         IsLogin = true;
                                         SetTimer();
                                         setmessage("Login Success");
@@ -936,9 +936,9 @@ namespace dropCopy
         {
             try
             {
-                // Streams are numbered from 1 to NoFoStream. If no count was set it stays 0, and
+                // Streams are numbered from 1 to NoOfStreams. If no count was set it stays 0, and
                 // no requests are sent.
-                for (int b = 1; b <= NoFoStream; b++)
+                for (int b = 1; b <= NoOfStreams; b++)
                 {
                     Byte[] sendbytes = GetDownload(b);
                         client.send(sendbytes);
