@@ -279,18 +279,18 @@ namespace dropCopy
                                     Buffer.BlockCopy(data, 22, signinbyte, 0, Marshal.SizeOf(typeof(DC_FO_SIGNON_IN)));
                                 }
 
-                                DC_FO_SIGNON_IN siginin = Variables.RawDeserialize<DC_FO_SIGNON_IN>(signinbyte);
-                                if (IPAddress.NetworkToHostOrder(siginin.hd.ErrorCode) == 0)
+                                DC_FO_SIGNON_IN signin = Variables.RawDeserialize<DC_FO_SIGNON_IN>(signinbyte);
+                                if (IPAddress.NetworkToHostOrder(signin.hd.ErrorCode) == 0)
                                 {
                                     // The outer length minus the 22-byte header must equal the
                                     // inner message length. A mismatch rejects the login.
-                                    if (IPAddress.NetworkToHostOrder(packet.length) - 22 == IPAddress.NetworkToHostOrder(siginin.hd.MessageLength))
+                                    if (IPAddress.NetworkToHostOrder(packet.length) - 22 == IPAddress.NetworkToHostOrder(signin.hd.MessageLength))
                                     {
                                         if (BitConverter.ToString(packet.Checksum).Replace("-", "").ToLowerInvariant() == BitConverter.ToString(Variables.GetCheckSum(signinbyte)).Replace("-", "").ToLowerInvariant())
                                         {
                                             // For this segment, the first AlphaChar byte holds the
                                             // stream count as a raw number.
-                                            NoOfStreams = Convert.ToInt32(siginin.hd.AlphaChar[0]);
+                                            NoOfStreams = Convert.ToInt32(signin.hd.AlphaChar[0]);
                                             IsLogin = true;
                                             // The timers start only after a successful login, so
                                             // the heartbeat and file passes begin once there is a
@@ -321,7 +321,7 @@ namespace dropCopy
                                 }
                                 else
                                 {
-                                    setmessage("Error :" + GetMessage(IPAddress.NetworkToHostOrder(siginin.hd.ErrorCode)));
+                                    setmessage("Error :" + GetMessage(IPAddress.NetworkToHostOrder(signin.hd.ErrorCode)));
                                 }
                             }
                     }
@@ -343,14 +343,14 @@ namespace dropCopy
                                 Buffer.BlockCopy(data, 22, signinbyte, 0, Marshal.SizeOf(typeof(DC_FO_SIGNON_IN)));
                             }
 
-                            DC_FO_SIGNON_IN siginin = Variables.RawDeserialize<DC_FO_SIGNON_IN>(signinbyte);
-                            if (IPAddress.NetworkToHostOrder(siginin.hd.ErrorCode) == 0)
+                            DC_FO_SIGNON_IN signin = Variables.RawDeserialize<DC_FO_SIGNON_IN>(signinbyte);
+                            if (IPAddress.NetworkToHostOrder(signin.hd.ErrorCode) == 0)
                             {
-                                if (IPAddress.NetworkToHostOrder(packet.length) - 22 == IPAddress.NetworkToHostOrder(siginin.hd.MessageLength))
+                                if (IPAddress.NetworkToHostOrder(packet.length) - 22 == IPAddress.NetworkToHostOrder(signin.hd.MessageLength))
                                 {
                                     if (BitConverter.ToString(packet.Checksum).Replace("-", "").ToLowerInvariant() == BitConverter.ToString(Variables.GetCheckSum(signinbyte)).Replace("-", "").ToLowerInvariant())
                                     {
-                                        NoOfStreams = Convert.ToInt32(siginin.hd.AlphaChar[0]);
+                                        NoOfStreams = Convert.ToInt32(signin.hd.AlphaChar[0]);
                                         IsLogin = true;
                                         SetTimer();
                                         setmessage("Login Success");
@@ -375,7 +375,7 @@ namespace dropCopy
                             }
                             else
                             {
-                                setmessage("Error :" + GetMessage(IPAddress.NetworkToHostOrder(siginin.hd.ErrorCode)));
+                                setmessage("Error :" + GetMessage(IPAddress.NetworkToHostOrder(signin.hd.ErrorCode)));
                             }
                         }
                     }
@@ -394,16 +394,16 @@ namespace dropCopy
                             {
                                 Buffer.BlockCopy(data, 22, signinbyte, 0, Marshal.SizeOf(typeof(DC_CM_SIGNON)));
                             }
-                            DC_CM_SIGNON siginin = Variables.RawDeserialize<DC_CM_SIGNON>(signinbyte);
-                            if (IPAddress.NetworkToHostOrder(siginin.hd.ErrorCode) == 0)
+                            DC_CM_SIGNON signin = Variables.RawDeserialize<DC_CM_SIGNON>(signinbyte);
+                            if (IPAddress.NetworkToHostOrder(signin.hd.ErrorCode) == 0)
                             {
-                                if (IPAddress.NetworkToHostOrder(packet.length) - 22 == IPAddress.NetworkToHostOrder(siginin.hd.MessageLength))
+                                if (IPAddress.NetworkToHostOrder(packet.length) - 22 == IPAddress.NetworkToHostOrder(signin.hd.MessageLength))
                                 {
                                     if (BitConverter.ToString(packet.Checksum).Replace("-", "").ToLowerInvariant() == BitConverter.ToString(Variables.GetCheckSum(signinbyte)).Replace("-", "").ToLowerInvariant())
                                     {
                                         // For this segment, the stream count is the ASCII digit in
                                         // the second AlphaChar byte, so '3' becomes 3.
-                                        NoOfStreams = Convert.ToInt32(Convert.ToChar(siginin.hd.AlphaChar[1]).ToString());
+                                        NoOfStreams = Convert.ToInt32(Convert.ToChar(signin.hd.AlphaChar[1]).ToString());
                                         IsLogin = true;
                                         SetTimer();
                                         setmessage("Login Success");
@@ -428,7 +428,7 @@ namespace dropCopy
                             }
                             else
                             {
-                                setmessage("Error :" + GetMessage(IPAddress.NetworkToHostOrder(siginin.hd.ErrorCode)));
+                                setmessage("Error :" + GetMessage(IPAddress.NetworkToHostOrder(signin.hd.ErrorCode)));
                             }
                         }
                     }
@@ -446,14 +446,14 @@ namespace dropCopy
                             {
                                 Buffer.BlockCopy(data, 22, signinbyte, 0, Marshal.SizeOf(typeof(DC_FO_SIGNON_IN)));
                             }
-                            DC_FO_SIGNON_IN siginin = Variables.RawDeserialize<DC_FO_SIGNON_IN>(signinbyte);
-                            if (IPAddress.NetworkToHostOrder(siginin.hd.ErrorCode) == 0)
+                            DC_FO_SIGNON_IN signin = Variables.RawDeserialize<DC_FO_SIGNON_IN>(signinbyte);
+                            if (IPAddress.NetworkToHostOrder(signin.hd.ErrorCode) == 0)
                             {
-                                if (IPAddress.NetworkToHostOrder(packet.length) - 22 == IPAddress.NetworkToHostOrder(siginin.hd.MessageLength))
+                                if (IPAddress.NetworkToHostOrder(packet.length) - 22 == IPAddress.NetworkToHostOrder(signin.hd.MessageLength))
                                 {
                                     if (BitConverter.ToString(packet.Checksum).Replace("-", "").ToLowerInvariant() == BitConverter.ToString(Variables.GetCheckSum(signinbyte)).Replace("-", "").ToLowerInvariant())
                                     {
-                                        NoOfStreams = Convert.ToInt32(Convert.ToChar(siginin.hd.AlphaChar[1]).ToString());
+                                        NoOfStreams = Convert.ToInt32(Convert.ToChar(signin.hd.AlphaChar[1]).ToString());
                                         IsLogin = true;
                                         SetTimer();
                                         setmessage("Login Success");
@@ -478,7 +478,7 @@ namespace dropCopy
                             }
                             else
                             {
-                                setmessage("Error :" + GetMessage(IPAddress.NetworkToHostOrder(siginin.hd.ErrorCode)));
+                                setmessage("Error :" + GetMessage(IPAddress.NetworkToHostOrder(signin.hd.ErrorCode)));
                             }
                         }
                     }
