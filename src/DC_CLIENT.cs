@@ -666,7 +666,6 @@ namespace dropCopy
                         continue;
                     }
                     string filechecksum = BitConverter.ToString(header.Checksum).Replace("-", "").ToLowerInvariant();
-                        long _sequenceno = IPAddress.NetworkToHostOrder(header.SequenceNumber);
                     //Read the Message data.
                     messagedata = new Byte[pkt_length];
                     // The return value of this Read is not checked. pos still advances by the full
@@ -746,9 +745,6 @@ namespace dropCopy
                                     packetFOTradeConfirmation = Variables.RawDeserialize<DC_FO_TRADE_CONFIRMATION>(messagedata);
                                         if (IPAddress.NetworkToHostOrder(packetFOTradeConfirmation.hd.ErrorCode) == 0)
                                     {
-
-                                        int pkt_length1 = pkt_length;
-                                        int x = IPAddress.NetworkToHostOrder(packetFOTradeConfirmation.hd.MessageLength);
                                         }
                                     break;
                                 }
@@ -776,7 +772,7 @@ namespace dropCopy
             try
             {
                 res.TransactionCode = IPAddress.HostToNetworkOrder(trxncode);
-                res.LogTime = IPAddress.HostToNetworkOrder((int)0);
+                res.LogTime = IPAddress.HostToNetworkOrder(0);
                 // All numeric header fields are sent in network byte order. String fields are
                 // padded with spaces to fixed widths.
                 res.ErrorCode = IPAddress.HostToNetworkOrder(ErrorCode);
@@ -891,7 +887,7 @@ namespace dropCopy
             }
             // With no timestamp file, the download starts from a zero timestamp, meaning from the
             // start of the day's stream.
-            return Variables.ReverseByte((Double)0);
+            return Variables.ReverseByte(0);
         }
 
         private byte[] GetDownload(int count)
