@@ -29,7 +29,6 @@ namespace dropCopy
         private static System.Timers.Timer heartbeatTimer;
         private static System.Timers.Timer fileTimer;
         private static object _syncObject = new object();
-        private static object _syncObject1 = new object();
         public static long timereq;
         public bool IsLogin;
         public bool IsConected;
@@ -519,7 +518,7 @@ namespace dropCopy
         {
                 // This lock stops two passes from running at once. Two overlapping passes would
                 // both advance the shared pos and append the same trades twice.
-                lock (_syncObject1)
+                lock (_syncObject)
                 {
                     try
                     {
