@@ -12,10 +12,10 @@ namespace dropCopy
         CultureInfo provider = CultureInfo.InvariantCulture;
         public string TradeTime { get; set; }
 
-        public Trades(byte[] str)
+        public Trades(byte[] messagedata)
         {
 
-            DC_FO_TRADE_CONFIRMATION tr = Variables.RawDeserialize<DC_FO_TRADE_CONFIRMATION>(str);
+            DC_FO_TRADE_CONFIRMATION tr = Variables.RawDeserialize<DC_FO_TRADE_CONFIRMATION>(messagedata);
             StringBuilder sb = new StringBuilder();
 
 

@@ -10,9 +10,9 @@ namespace dropCopy {
         CultureInfo provider = CultureInfo.InvariantCulture;
         public string TradeTime { get; set; }
 
-        public TradesCD(byte[] str) {
+        public TradesCD(byte[] messagedata) {
 
-            DC_FO_TRADE_CONFIRMATION tr = Variables.RawDeserialize<DC_FO_TRADE_CONFIRMATION>(str);
+            DC_FO_TRADE_CONFIRMATION tr = Variables.RawDeserialize<DC_FO_TRADE_CONFIRMATION>(messagedata);
             StringBuilder sb = new StringBuilder();
 
 

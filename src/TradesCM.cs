@@ -10,9 +10,9 @@ namespace dropCopy {
         CultureInfo provider = CultureInfo.InvariantCulture;
         public string TradeTime { get; set; }
 
-        public TradesCM(byte[] str) {
+        public TradesCM(byte[] messagedata) {
 
-            DC_CM_TRADE_CONFIRMATION tr = Variables.RawDeserialize<DC_CM_TRADE_CONFIRMATION>(str);
+            DC_CM_TRADE_CONFIRMATION tr = Variables.RawDeserialize<DC_CM_TRADE_CONFIRMATION>(messagedata);
             StringBuilder sb = new StringBuilder();
 
 
