@@ -168,7 +168,7 @@ namespace dropCopy
       }
     }
 
-    public static void WriteLog(string ex)
+    public static void WriteLog(string message)
     {
       lock (_syncObject)
       {
@@ -180,14 +180,14 @@ namespace dropCopy
 
         fs = File.Open(vsLogFileName, FileMode.Append, FileAccess.Write);
         sLine = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") +
-                 "                    " + ex + "\r\n";
+                 "                    " + message + "\r\n";
         bt = System.Text.Encoding.UTF8.GetBytes(sLine);
         fs.Write(bt, 0, bt.Length);
         fs.Close();
       }
     }
 
-    public static void WriteLog(string ex, string seg)
+    public static void WriteLog(string message, string seg)
     {
       lock (_syncObject)
       {
@@ -200,7 +200,7 @@ namespace dropCopy
 
         fs = File.Open(vsLogFileName, FileMode.Append, FileAccess.Write);
         sLine = DateTime.Now.ToString("dd-MM-yyyy HH:mm:ss") +
-                 "                    " + ex + "\r\n";
+                 "                    " + message + "\r\n";
         bt = System.Text.Encoding.UTF8.GetBytes(sLine);
         fs.Write(bt, 0, bt.Length);
         fs.Close();
