@@ -52,27 +52,20 @@ namespace dropCopy
         {
             heartbeatTimer?.Dispose();
             fileTimer?.Dispose();
-            heartbeatTimer = fileTimer = null;
             // Create a timer with a one second interval.
-            if (heartbeatTimer == null)
-            {
-                // This 1-second tick drives the heartbeat counter.
-                heartbeatTimer = new System.Timers.Timer(1000);
-                // Hook up the Elapsed event for the timer. 
-                heartbeatTimer.Elapsed += HeartbeatTimer_Elapsed;
-                heartbeatTimer.AutoReset = true;
-                heartbeatTimer.Enabled = true;
-            }
+            // This 1-second tick drives the heartbeat counter.
+            heartbeatTimer = new System.Timers.Timer(1000);
+            // Hook up the Elapsed event for the timer. 
+            heartbeatTimer.Elapsed += HeartbeatTimer_Elapsed;
+            heartbeatTimer.AutoReset = true;
+            heartbeatTimer.Enabled = true;
 
-            if (fileTimer == null)
-            {
-                // This 10-second tick starts a parse-and-write pass when no worker is running.
-                fileTimer = new System.Timers.Timer(10000);
-                // Hook up the Elapsed event for the timer. 
-                fileTimer.Elapsed += FileTimer_Elapsed;
-                fileTimer.AutoReset = true;
-                fileTimer.Enabled = true;
-            }
+            // This 10-second tick starts a parse-and-write pass when no worker is running.
+            fileTimer = new System.Timers.Timer(10000);
+            // Hook up the Elapsed event for the timer. 
+            fileTimer.Elapsed += FileTimer_Elapsed;
+            fileTimer.AutoReset = true;
+            fileTimer.Enabled = true;
         }
         private void FileTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
